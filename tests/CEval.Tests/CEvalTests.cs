@@ -1,0 +1,118 @@
+using Xunit;
+
+namespace Pelvador.CMath.Tests
+{
+	/// <summary>
+	/// User functions and the operator table are static in CEval, so all tests stay in this one
+	/// class, which xunit runs one test at a time.
+	/// </summary>
+	public class CEvalTests
+	{
+		static CEval.Errors ErrorOf(string expression)
+		{
+			CEval e=new CEval(true);
+			e.Eval(expression, true);
+			return e.GetLastError();
+		}
+
+		static double Value(string expression)
+		{
+			CEval e=new CEval(true);
+			double result=e.Eval(expression, true);
+			Assert.Equal(CEval.Errors.NoError, e.GetLastError());
+			return result;
+		}
+
+		[Theory]
+		[InlineData("2+3*4", 14)]
+		[InlineData("8-3-2", 3)]
+		[InlineData("7/2", 3.5)]
+		[InlineData("7\\2", 3)]
+		[InlineData("2^3*2", 16)]
+		[InlineData("7%3+1", 2)]
+		[InlineData("-2^2", -4)]
+		[InlineData("2*-3", -6)]
+		[InlineData("3!", 6)]
+		public void Arithmetic(string expression, double expected)
+		{
+			Assert.Equal(expected, Value(expression), 9);
+		}
+
+		[Theory]
+		[InlineData("sqr(16)", 4)]
+		[InlineData("ln(e)", 1)]
+		[InlineData("log(1000)", 3)]
+		[InlineData("max(2,5)", 5)]
+		[InlineData("min(2,5)", 2)]
+		[InlineData("sin(pi/2)", 1)]
+		[InlineData("abs(2-5)+sgn(0-4)", 2)]
+		public void Functions(string expression, double expected)
+		{
+			Assert.Equal(expected, Value(expression), 9);
+		}
+
+		[Theory]
+		[InlineData("(2+3)*4", 20)]
+		[InlineData("[3.7]", 3)]
+		[InlineData("|2-5|*2", 6)]
+		[InlineData("{2-5}", 3)]
+		public void Brackets(string expression, double expected)
+		{
+			Assert.Equal(expected, Value(expression), 9);
+		}
+
+		[Fact]
+		public void VariablesAndExpression()
+		{
+			CEval e=new CEval(true);
+			e.Expression="var1*var2-1";
+			Assert.Equal(CEval.Errors.NoError, e.GetLastError());
+			e.VarList.Add("var1", 5.0);
+			e.VarList.Add("var2", 6.0);
+			Assert.Equal(29, e.Eval());
+			e.VarList["var1"]=2.0;
+			Assert.Equal(11, e.Eval());
+		}
+
+		[Fact]
+		public void UserFunctions()
+		{
+			CEval e=new CEval(true);
+			e.AddUserFunction("Sub","x-y","x","y");
+			try
+			{
+				Assert.Equal(7, e.Eval("Sub(10,3)", true));
+				Assert.Equal(9, e.Eval("2*Sub(7,3)+1", true));
+				Assert.Equal(new object[] { "Sub(x,y)=x-y" }, e.GetUserFunctions().ToArray());
+			}
+			finally
+			{
+				Assert.True(e.RemoveUserFunction("Sub"));
+			}
+			Assert.False(e.RemoveUserFunction("Sub"));
+			Assert.Empty(e.GetUserFunctions());
+			Assert.Equal(CEval.Errors.Variable_NotDefined, ErrorOf("Sub(10,3)"));
+		}
+
+		[Theory]
+		[InlineData("2+3", CEval.Errors.NoError)]
+		[InlineData("(2+3", CEval.Errors.Parenthes_Close)]
+		[InlineData("2+3)", CEval.Errors.Parenthes_Open)]
+		[InlineData("[2+3", CEval.Errors.Bracket_Close)]
+		[InlineData("2+3]", CEval.Errors.Bracket_Open)]
+		[InlineData("|2-3", CEval.Errors.Abs_Close)]
+		[InlineData("2-3|", CEval.Errors.Abs_Open)]
+		[InlineData("2*zz", CEval.Errors.Variable_NotDefined)]
+		[InlineData("1/0", CEval.Errors.Division_ByZero)]
+		[InlineData("1\\0", CEval.Errors.Division_ByZero)]
+		[InlineData("sqr(0-4)", CEval.Errors.Sqrt_BelowZero)]
+		[InlineData("ln(0-1)", CEval.Errors.Log_BelowZero)]
+		[InlineData("1.2.3", CEval.Errors.Invalid_Number)]
+		[InlineData("max(3)", CEval.Errors.Invalid_Syntax)]
+		[InlineData("asin(2)", CEval.Errors.NotInBound)]
+		public void Errors(string expression, CEval.Errors expected)
+		{
+			Assert.Equal(expected, ErrorOf(expression));
+		}
+	}
+}
