@@ -165,19 +165,17 @@ namespace Pelvador.CMath
 					
 					operand=c.ToString();
 					op=FindNoOperator(operand);
-					// A comma is never emitted. Function arguments are separated only by their
-					// order in the postfix list, so "max(2,5)" becomes 2 5 max.
-					if(op.OpString!=",")
+					// A comma is emitted like any other operator, so a "-" or "|" after it reads as it
+					// does after "(". PostFix ends the argument before it there and drops the comma, so
+					// "max(2,5)" becomes 2 5 max.
+					if(op.OpString!="nop")
+						output.Add(op);
+					else
 					{
-						if(op.OpString!="nop")
-							output.Add(op);
+						if(IsNumeric(operand))
+							output.Add(Convert.ToDouble(operand));
 						else
-						{
-							if(IsNumeric(operand))
-								output.Add(Convert.ToDouble(operand));
-							else
-								output.Add(operand);
-						}
+							output.Add(operand);
 					}
 					operand="";
 				}
@@ -265,7 +263,8 @@ namespace Pelvador.CMath
 				if(i is Operator)
 				{
 					//if ")" -> pop out from stack with this priority
-					if(((Operator)i).OpString==")")
+					//if "," -> the same, but the function's "(" stays on the stack for the next argument
+					if(((Operator)i).OpString==")" || ((Operator)i).OpString==",")
 					{
 						o=s.Pop();
 						// If there is no matching "(", the loop drains through the "#" sentinel
@@ -283,6 +282,8 @@ namespace Pelvador.CMath
 								return false;
 							}
 						}
+						if(((Operator)i).OpString==",")
+							s.Push(o);
 						continue;
 					}
 

@@ -44,6 +44,9 @@ namespace Pelvador.CMath.Tests
 		[InlineData("log(1000)", 3)]
 		[InlineData("max(2,5)", 5)]
 		[InlineData("min(2,5)", 2)]
+		[InlineData("max(1+2,3*4)", 12)]
+		[InlineData("min(2*3,-1)", -1)]
+		[InlineData("max(2,|-7|)", 7)]
 		[InlineData("sin(pi/2)", 1)]
 		[InlineData("abs(2-5)+sgn(0-4)", 2)]
 		public void Functions(string expression, double expected)
@@ -83,6 +86,7 @@ namespace Pelvador.CMath.Tests
 			{
 				Assert.Equal(7, e.Eval("Sub(10,3)", true));
 				Assert.Equal(9, e.Eval("2*Sub(7,3)+1", true));
+				Assert.Equal(5, e.Eval("Sub(2,-3)", true));
 				Assert.Equal(new object[] { "Sub(x,y)=x-y" }, e.GetUserFunctions().ToArray());
 			}
 			finally
@@ -98,6 +102,7 @@ namespace Pelvador.CMath.Tests
 		[InlineData("2+3", CEval.Errors.NoError)]
 		[InlineData("(2+3", CEval.Errors.Parenthes_Close)]
 		[InlineData("2+3)", CEval.Errors.Parenthes_Open)]
+		[InlineData("1,2", CEval.Errors.Parenthes_Open)]
 		[InlineData("[2+3", CEval.Errors.Bracket_Close)]
 		[InlineData("2+3]", CEval.Errors.Bracket_Open)]
 		[InlineData("|2-3", CEval.Errors.Abs_Close)]
