@@ -337,8 +337,9 @@ namespace Pelvador.CMath
 					// An operator on the stack is moved to the output while its priority number is
 					// less than or equal to the incoming one. Because equal priorities also pop,
 					// operators chain left to right. For example, "8-3-2" gives 8 3 - 2 - = 3, and
-					// "2^3^2" gives (2^3)^2 = 64.
-					while(isp(o)<=icp((Operator)i))
+					// "2^3^2" gives (2^3)^2 = 64. The unary "_" is a prefix operator, so like "(" it pops
+					// nothing when it arrives: "2^-3" gives 2 3 _ ^.
+					while(((Operator)i).OpString!="_" && isp(o)<=icp((Operator)i))
 					{
 						p.Add(o);
 						o=s.Pop();
@@ -361,8 +362,8 @@ namespace Pelvador.CMath
 
 		/// <summary>
 		/// Turns a "-" that cannot be a subtraction into the unary "_" (priority 6). That covers a
-		/// "-" at the very start, or one that follows any operator except a closing ")", "]" or
-		/// "}". For example, "2*-3" becomes 2 * _ 3, while "(1)-3" keeps the binary "-".
+		/// "-" at the very start, or one that follows any operator except a closing ")", "]", "}"
+		/// or "!". For example, "2*-3" becomes 2 * _ 3, while "(1)-3" and "3!-1" keep the binary "-".
 		/// </summary>
 		void ApplyNegative(ref ArrayList p)
 		{
@@ -383,7 +384,7 @@ namespace Pelvador.CMath
 						if(arrp[k] is Operator)
 						{
 							Operator op=((Operator)arrp[k]);
-							if(op.OpString!=")" && op.OpString!="]" && op.OpString!="}")
+							if(op.OpString!=")" && op.OpString!="]" && op.OpString!="}" && op.OpString!="!")
 								p.Add(new Operator("_", 6, 1, new OperatorDelegate(OperatorMan)));
 							else
 								p.Add(arrp[i]);

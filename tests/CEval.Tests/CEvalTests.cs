@@ -33,6 +33,11 @@ namespace Pelvador.CMath.Tests
 		[InlineData("-2^2", -4)]
 		[InlineData("2*-3", -6)]
 		[InlineData("3!", 6)]
+		[InlineData("3!-1", 5)]
+		[InlineData("2^-3", 0.125)]
+		[InlineData("--2", 2)]
+		[InlineData("|-3|-1", 2)]
+		[InlineData("-|-3|", -3)]
 		public void Arithmetic(string expression, double expected)
 		{
 			Assert.Equal(expected, Value(expression), 9);
