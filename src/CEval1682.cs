@@ -745,8 +745,10 @@ namespace Pelvador.CMath
 
 						// The function body was compiled into eUser by Eval(string) on an instance
 						// created with user functions enabled. Evaluating it here reuses that
-						// postfix form with the new parameter values.
-						return udf.eUser.Eval();
+						// postfix form with the new parameter values, and its error becomes the caller's.
+						double result=udf.eUser.Eval();
+						SetLastError(udf.eUser.GetLastError());
+						return result;
 					}
 				}
 

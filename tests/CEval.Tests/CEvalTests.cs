@@ -87,15 +87,20 @@ namespace Pelvador.CMath.Tests
 		{
 			CEval e=new CEval(true);
 			e.AddUserFunction("Sub","x-y","x","y");
+			e.AddUserFunction("Div","x/y","x","y");
 			try
 			{
 				Assert.Equal(7, e.Eval("Sub(10,3)", true));
 				Assert.Equal(9, e.Eval("2*Sub(7,3)+1", true));
 				Assert.Equal(5, e.Eval("Sub(2,-3)", true));
-				Assert.Equal(new object[] { "Sub(x,y)=x-y" }, e.GetUserFunctions().ToArray());
+				Assert.Equal(0.25, e.Eval("Div(1,4)", true));
+				e.Eval("Div(1,0)+1", true);
+				Assert.Equal(CEval.Errors.Division_ByZero, e.GetLastError());
+				Assert.Equal(new object[] { "Sub(x,y)=x-y", "Div(x,y)=x/y" }, e.GetUserFunctions().ToArray());
 			}
 			finally
 			{
+				Assert.True(e.RemoveUserFunction("Div"));
 				Assert.True(e.RemoveUserFunction("Sub"));
 			}
 			Assert.False(e.RemoveUserFunction("Sub"));
