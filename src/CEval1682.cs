@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 
 namespace Pelvador.CMath
 {
@@ -101,6 +102,12 @@ namespace Pelvador.CMath
 					continue;
 				}
 			}
+			// An empty expression, or "()", leaves no value to return.
+			if(s.Count==0)
+			{
+				SetLastError(Errors.Invalid_Syntax);
+				return 0;
+			}
 			return (double)s.Pop();
 		}
 
@@ -148,13 +155,24 @@ namespace Pelvador.CMath
 							// A collected token that matches an operator name (sin, max, user
 							// functions) becomes that operator. Otherwise it is a number if it
 							// holds only digits and dots, and a variable name in every other case.
+							// A number is read with "." as the decimal point, whatever the culture.
 							op=FindNoOperator(operand);
 							if(op.OpString!="nop")
 								output.Add(op);
 							else
 							{
 								if(IsNumeric(operand))
-									output.Add(Convert.ToDouble(operand));
+								{
+									try
+									{
+										output.Add(Convert.ToDouble(operand, CultureInfo.InvariantCulture));
+									}
+									catch
+									{
+										SetLastError(Errors.Invalid_Number);
+										return 0;
+									}
+								}
 								else
 									output.Add(operand);
 							}
@@ -189,7 +207,7 @@ namespace Pelvador.CMath
 					dNumber=0;
 					try
 					{
-						dNumber=Convert.ToDouble(operand);
+						dNumber=Convert.ToDouble(operand, CultureInfo.InvariantCulture);
 					}
 					catch
 					{
@@ -594,9 +612,10 @@ namespace Pelvador.CMath
 					d+=Fp;
 					d+=",";
 				}
-				// Removes the trailing comma after the last parameter, giving for example
-				// "TestMul(x,y)=x*y".
-				d=d.Substring(0, d.Length-1);
+				// Removes the trailing comma after the last parameter, if there is one, giving for
+				// example "TestMul(x,y)=x*y".
+				if(uFuncs.FuncParams.Length>0)
+					d=d.Substring(0, d.Length-1);
 				d+=")=";
 				d+=uFuncs.FuncBody;
 				tstr.Add(d);
@@ -740,8 +759,16 @@ namespace Pelvador.CMath
 					if(udf.FuncName==op.OpString)
 					{
 						//copy items to the variables
-						foreach(string v in new RenleZa.Iterators.IterReverse(udf.FuncParams))
-							udf.eUser.VarList[v]=(double)stk.Pop();
+						try
+						{
+							foreach(string v in new RenleZa.Iterators.IterReverse(udf.FuncParams))
+								udf.eUser.VarList[v]=(double)stk.Pop();
+						}
+						catch
+						{
+							SetLastError(Errors.Invalid_Syntax);
+							return 0;
+						}
 
 						// The function body was compiled into eUser by Eval(string) on an instance
 						// created with user functions enabled. Evaluating it here reuses that

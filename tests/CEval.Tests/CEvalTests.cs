@@ -1,3 +1,4 @@
+using System.Globalization;
 using Xunit;
 
 namespace Pelvador.CMath.Tests
@@ -70,6 +71,22 @@ namespace Pelvador.CMath.Tests
 		}
 
 		[Fact]
+		public void NumbersUseTheDotInAnyCulture()
+		{
+			CultureInfo culture=CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture=new CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(7.4, Value("3.7*2"), 9);
+				Assert.Equal(7.4, Value("2*3.7"), 9);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture=culture;
+			}
+		}
+
+		[Fact]
 		public void VariablesAndExpression()
 		{
 			CEval e=new CEval(true);
@@ -123,6 +140,8 @@ namespace Pelvador.CMath.Tests
 		[InlineData("sqr(0-4)", CEval.Errors.Sqrt_BelowZero)]
 		[InlineData("ln(0-1)", CEval.Errors.Log_BelowZero)]
 		[InlineData("1.2.3", CEval.Errors.Invalid_Number)]
+		[InlineData("1.2.3+1", CEval.Errors.Invalid_Number)]
+		[InlineData("()", CEval.Errors.Invalid_Syntax)]
 		[InlineData("max(3)", CEval.Errors.Invalid_Syntax)]
 		[InlineData("asin(2)", CEval.Errors.NotInBound)]
 		public void Errors(string expression, CEval.Errors expected)
