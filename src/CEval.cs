@@ -127,13 +127,11 @@ namespace Pelvador.CMath
 			ArrayList		output			=new ArrayList();
 			bool			lastPushedNum	=false;
 			
-			char			c;
 			double			dNumber;
 			Operator		op;
 
-			foreach (char element in e)
+			foreach (char c in e)
 			{
-				c = element;
 				// Any character that is not a one-character operator is collected into the current
 				// token. This means names such as "sin" or variable names are only recognised once
 				// the whole token is complete, and they cannot contain operator characters.
