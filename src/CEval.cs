@@ -514,9 +514,9 @@ namespace Pelvador.CMath
 		{
 			for(int i=0; i<e.Length; i++)
 			{
-				int a=(int)(e[i])-(int)('0');
+				int a=e[i]-'0';
 				if(a<0 || a>9)
-					if(e[i]!=(char)'.')
+					if(e[i]!='.')
 						return false;
 			}
 			return true;
@@ -966,7 +966,7 @@ namespace Pelvador.CMath
 				return 0;
 			}
 			else
-				return (double)((long)(operand[1]/operand[0]));
+				return (long)(operand[1]/operand[0]);
 		}
 		double OperatorMod(double[] operand, ref Errors lE)
 		{
@@ -991,7 +991,7 @@ namespace Pelvador.CMath
 		}
 		double OperatorInt(double[] operand, ref Errors lE)
 		{
-			return (double)((long)operand[0]);
+			return (long)operand[0];
 		}
 		double OperatorSgn(double[] operand, ref Errors lE)
 		{
