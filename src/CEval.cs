@@ -154,7 +154,7 @@ namespace Pelvador.CMath
 							// functions) becomes that operator. Otherwise it is a number if it
 							// holds only digits and dots, and a variable name in every other case.
 							// A number is read with "." as the decimal point, whatever the culture.
-							op=FindNoOperator(operand);
+							op=FindOperator(operand);
 							if(op.OpString!="nop")
 								output.Add(op);
 							else
@@ -180,7 +180,7 @@ namespace Pelvador.CMath
 					}
 					
 					operand=c.ToString();
-					op=FindNoOperator(operand);
+					op=FindOperator(operand);
 					// A comma is emitted like any other operator, so a "-" or "|" after it reads as it
 					// does after "(". PostFix ends the argument before it there and drops the comma, so
 					// "max(2,5)" becomes 2 5 max.
@@ -387,7 +387,7 @@ namespace Pelvador.CMath
 			p.Clear();
 
 			if(arrp[0] is Operator && ((Operator)arrp[0]).OpString=="-" )
-				p.Add(new Operator("_", 6, 1, new OperatorDelegate(OperatorMan)));
+				p.Add(new Operator("_", 6, 1, new OperatorDelegate(OperatorNeg)));
 			else
 				p.Add(arrp[0]);
 
@@ -401,7 +401,7 @@ namespace Pelvador.CMath
 						{
 							Operator op=((Operator)arrp[k]);
 							if(op.OpString!=")" && op.OpString!="]" && op.OpString!="}" && op.OpString!="!")
-								p.Add(new Operator("_", 6, 1, new OperatorDelegate(OperatorMan)));
+								p.Add(new Operator("_", 6, 1, new OperatorDelegate(OperatorNeg)));
 							else
 								p.Add(arrp[i]);
 							continue;
@@ -645,7 +645,7 @@ namespace Pelvador.CMath
 				OperatorsValue.Add(new Operator("*",10, 2, new OperatorDelegate(OperatorMul)));
 				OperatorsValue.Add(new Operator("/",10, 2, new OperatorDelegate(OperatorDiv)));
 				OperatorsValue.Add(new Operator("^",5, 2, new OperatorDelegate(OperatorPow)));
-				OperatorsValue.Add(new Operator("_",6, 1, new OperatorDelegate(OperatorMan)));
+				OperatorsValue.Add(new Operator("_",6, 1, new OperatorDelegate(OperatorNeg)));
 				OperatorsValue.Add(new Operator("max",4, 2, new OperatorDelegate(OperatorMax)));
 				OperatorsValue.Add(new Operator("min",4, 2, new OperatorDelegate(OperatorMin)));
 				OperatorsValue.Add(new Operator("(",0, 0, null));
@@ -812,13 +812,13 @@ namespace Pelvador.CMath
 
 		bool IsOperand(string o)
 		{
-			if(FindNoOperator(o).OpString!="nop")
+			if(FindOperator(o).OpString!="nop")
 				return false;
 			else
 				return true;
 		}
 
-		Operator FindNoOperator(string o)
+		Operator FindOperator(string o)
 		{
 			foreach(Operator op in OperatorsValue)
 				if(op.OpString==o)
@@ -896,7 +896,7 @@ namespace Pelvador.CMath
 		{
 			return Math.Pow(operand[1],operand[0]);
 		}
-		double OperatorMan(double[] operand, ref Errors lE)
+		double OperatorNeg(double[] operand, ref Errors lE)
 		{
 			return -operand[0];
 		}
