@@ -68,10 +68,9 @@ namespace Pelvador.CMath
 		{
 			SetLastError(Errors.NoError);
 
-			ArrayList	p=PostFixed;
 			Stack		s=new Stack();
 
-			foreach(Object o in p)
+			foreach(Object o in PostFixed)
 			{
 				if(o is double)
 				{
